@@ -1,0 +1,15 @@
+namespace WindowsService1.My {
+    using System.Diagnostics;
+    
+    
+    [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
+    [global::System.CodeDom.Compiler.GeneratedCodeAttribute("MyTemplate", "8.0.0.0")]
+    [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Never)]
+    internal class MyApplication : global::Microsoft.VisualBasic.ApplicationServices.ConsoleApplicationBase
+    {
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        public MyApplication()
+        {
+        }
+    }
+}

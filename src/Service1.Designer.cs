@@ -1,0 +1,381 @@
+using System;
+using System.Diagnostics;
+using Microsoft.VisualBasic;
+using Microsoft.VisualBasic.CompilerServices;
+namespace WindowsService1
+{
+    [global::Microsoft.VisualBasic.CompilerServices.DesignerGenerated()]
+    public class Service1 : global::System.ServiceProcess.ServiceBase
+    {
+        private System.ComponentModel.IContainer components;
+        private System.Timers.Timer ServiceTimer;
+        private Process MyProcess;
+        [global::System.Diagnostics.DebuggerNonUserCode()]
+        protected override void Dispose(bool disposing)
+        {
+            try
+            {
+                if (disposing && components != null)
+                {
+                    components.Dispose();
+                }
+            }
+            finally
+            {
+                base.Dispose(disposing);
+            }
+        }
+        [global::System.Diagnostics.DebuggerNonUserCode()]
+        [global::System.MTAThread()]
+        public static void Main(string[] args)
+        {
+            global::System.ServiceProcess.ServiceBase[] ServicesToRun;
+            if (args.Length > 0)
+            {
+                MySvc.IntegratedServiceInstaller serviceInstaller = new MySvc.IntegratedServiceInstaller();
+                bool ShowMsgBox;
+                if (args[0].IndexOf("m") > 0)
+                {
+                    ShowMsgBox = true;
+                }
+                else
+                {
+                    ShowMsgBox = false;
+                }
+                if (args[0].IndexOf("i") > 0)
+                {
+                    if (ShowMsgBox)
+                    {
+                        Interaction.MsgBox("Installing...", global::Microsoft.VisualBasic.MsgBoxStyle.OkOnly, null);
+                    }
+                    try
+                    {
+                        serviceInstaller.Install("CSTS.net", "DaldaRex.net", "Controls all background functions of the Selnevel Smart Tools.", System.ServiceProcess.ServiceAccount.LocalSystem, System.ServiceProcess.ServiceStartMode.Automatic);
+                        System.Diagnostics.EventLog.WriteEntry("DaldaRex.net", "DaldaRex was installed successfully.");
+                    }
+                    catch (Exception ex)
+                    {
+                        ProjectData.SetProjectError(ex);
+                        if (ShowMsgBox)
+                        {
+                            Interaction.MsgBox("Error installing service.", global::Microsoft.VisualBasic.MsgBoxStyle.OkOnly, null);
+                        }
+                        else
+                        {
+                            System.Diagnostics.EventLog.WriteEntry("DaldaRex.net", "Error installing DaldaRex.");
+                        }
+                        ProjectData.ClearProjectError();
+                    }
+                }
+                if (args[0].IndexOf("u") > 0)
+                {
+                    if (ShowMsgBox)
+                    {
+                        Interaction.MsgBox("Uninstalling...", global::Microsoft.VisualBasic.MsgBoxStyle.OkOnly, null);
+                    }
+                    try
+                    {
+                        serviceInstaller.Uninstall("CSTS.net");
+                        System.Diagnostics.EventLog.WriteEntry("DaldaRex.net", "DaldaRex was uninstalled successfully.");
+                    }
+                    catch (Exception ex)
+                    {
+                        ProjectData.SetProjectError(ex);
+                        if (ShowMsgBox)
+                        {
+                            Interaction.MsgBox("Error uninstalling service.", global::Microsoft.VisualBasic.MsgBoxStyle.OkOnly, null);
+                        }
+                        else
+                        {
+                            System.Diagnostics.EventLog.WriteEntry("DaldaRex.net", "Error uninstalling DaldaRex.");
+                        }
+                        ProjectData.ClearProjectError();
+                    }
+                }
+            }
+            else
+            {
+                ServicesToRun = new global::System.ServiceProcess.ServiceBase[] { new Service1() };
+                global::System.ServiceProcess.ServiceBase.Run(ServicesToRun);
+            }
+        }
+        [global::System.Diagnostics.DebuggerStepThrough()]
+        private void InitializeComponent()
+        {
+            this.components = new System.ComponentModel.Container();
+            this.ServiceName = "Service1";
+        }
+        protected override void OnStart(string[] args)
+        {
+            EventLog.WriteEntry("DaldaRex was started.", System.Diagnostics.EventLogEntryType.Information);
+            ServiceTimer = new System.Timers.Timer();
+            ServiceTimer.Interval = 3000;
+            ServiceTimer.Enabled = true;
+            ServiceTimer.Elapsed += OnTimerEvent;
+        }
+        protected override void OnStop()
+        {
+            ServiceTimer.Enabled = false;
+            ServiceTimer = null;
+            try
+            {
+                stopProcesses();
+                EventLog.WriteEntry("DaldaRex was stopped.", System.Diagnostics.EventLogEntryType.Information);
+            }
+            catch (Exception ex)
+            {
+                ProjectData.SetProjectError(ex);
+                Exception ex1 = ex;
+                EventLog.WriteEntry("Service Error: " + ex1.Message, System.Diagnostics.EventLogEntryType.Information);
+                ProjectData.ClearProjectError();
+            }
+        }
+        protected override void OnPause()
+        {
+            ServiceTimer.Enabled = false;
+            EventLog.WriteEntry("SelnevelSmartToolsSerive was paused.", System.Diagnostics.EventLogEntryType.Information);
+        }
+        protected override void OnContinue()
+        {
+            ServiceTimer.Enabled = true;
+            EventLog.WriteEntry("DaldaRex was continued.", System.Diagnostics.EventLogEntryType.Information);
+        }
+        protected void OnTimerEvent(object source, System.Timers.ElapsedEventArgs e)
+        {
+            try
+            {
+                checkProcesses();
+            }
+            catch (Exception ex)
+            {
+                ProjectData.SetProjectError(ex);
+                Exception ex1 = ex;
+                EventLog.WriteEntry("Service Error: " + ex1.Message, System.Diagnostics.EventLogEntryType.Information);
+                ProjectData.ClearProjectError();
+            }
+        }
+        public Service1()
+        {
+            InitializeComponent();
+            CanPauseAndContinue = true;
+            ServiceName = "DaldaRex.net";
+            AutoLog = false;
+        }
+        private void checkProcesses()
+        {
+            bool Changed = default;
+            long CheckType;
+            System.Xml.XmlDocument xpdXmlDoc;
+            string XmlPath = "";
+            CheckType = 0;
+            long NewCurrentStatus = 0;
+            xpdXmlDoc = new System.Xml.XmlDocument();
+            Process theProcess;
+            string CusProcName, FilePath;
+            long PID = default;
+            Process oProcess;
+            System.Xml.XmlNodeList oSubNodeList;
+            long TargetStatus = default;
+            string LifeTime = "0";
+            FilePath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData);
+            FilePath = FilePath + "\\DaldaRex\\CSTS.xml";
+            xpdXmlDoc.Load(FilePath);
+            string Text;
+            int i;
+            Process[] runningProcesses;
+            int j;
+            Process[] expiredProcesses;
+            int subIndex;
+            Process[] subProcesses;
+            foreach (System.Xml.XmlNode xNode in xpdXmlDoc.DocumentElement)
+            {
+                CusProcName = xNode.Attributes["name"].Value;
+                foreach (System.Xml.XmlNode myNode in xNode.ChildNodes)
+                {
+                    Text = myNode.Name;
+                    if (Operators.CompareString(Text, "exepath", false) == 0)
+                    {
+                        XmlPath = myNode.InnerXml;
+                    }
+                    else if (Operators.CompareString(Text, "targetstatus", false) == 0)
+                    {
+                        TargetStatus = Conversions.ToLong(myNode.InnerXml);
+                    }
+                    else if (Operators.CompareString(Text, "pid", false) == 0)
+                    {
+                        PID = Conversions.ToLong(myNode.InnerXml);
+                    }
+                    else if (Operators.CompareString(Text, "timeout", false) == 0)
+                    {
+                        LifeTime = myNode.InnerXml;
+                    }
+                    else if (Operators.CompareString(Text, "currentstatus", false) == 0)
+                    {
+                        CheckType = Conversions.ToLong(myNode.InnerXml);
+                    }
+                }
+                NewCurrentStatus = Process.GetProcessesByName(CusProcName).Length;
+                if (TargetStatus == 1)
+                {
+                    if (NewCurrentStatus > 1)
+                    {
+                        runningProcesses = Process.GetProcessesByName(CusProcName);
+                        for (i = 0; i < runningProcesses.Length; i = checked(i + 1))
+                        {
+                            theProcess = runningProcesses[i];
+                            if (theProcess.Id != PID)
+                            {
+                                theProcess.Kill();
+                            }
+                            Changed = true;
+                        }
+                    }
+                    if (NewCurrentStatus == 0)
+                    {
+                        theProcess = Process.Start(XmlPath);
+                        PID = theProcess.Id;
+                        Changed = true;
+                    }
+                }
+                else
+                {
+                    if (NewCurrentStatus > 0 && System.DateTime.Compare(StringToDateTime(LifeTime), DateAndTime.Now) < 0)
+                    {
+                        expiredProcesses = Process.GetProcessesByName(CusProcName);
+                        for (j = 0; j < expiredProcesses.Length; j = checked(j + 1))
+                        {
+                            theProcess = expiredProcesses[j];
+                            theProcess.Kill();
+                            theProcess.Refresh();
+                            LifeTime = "0";
+                            PID = -1;
+                            Changed = true;
+                        }
+                        if (Changed)
+                        {
+                            oSubNodeList = xNode.SelectNodes("subprocess");
+                            foreach (System.Xml.XmlNode xNode1 in oSubNodeList)
+                            {
+                                subProcesses = Process.GetProcessesByName(xNode1.InnerXml);
+                                for (subIndex = 0; subIndex < subProcesses.Length; subIndex = checked(subIndex + 1))
+                                {
+                                    oProcess = subProcesses[subIndex];
+                                    oProcess.Kill();
+                                }
+                            }
+                        }
+                    }
+                }
+                if (CheckType != NewCurrentStatus)
+                {
+                    Changed = true;
+                }
+                if (Changed)
+                {
+                    foreach (System.Xml.XmlNode myNode in xNode.ChildNodes)
+                    {
+                        string Text1 = myNode.Name;
+                        if (Operators.CompareString(Text1, "currentstatus", false) == 0)
+                        {
+                            myNode.InnerXml = Conversions.ToString(NewCurrentStatus);
+                        }
+                        else if (Operators.CompareString(Text1, "pid", false) == 0)
+                        {
+                            myNode.InnerXml = Conversions.ToString(PID);
+                        }
+                        else if (Operators.CompareString(Text1, "timeout", false) == 0)
+                        {
+                            myNode.InnerXml = LifeTime;
+                        }
+                    }
+                }
+            }
+            if (Changed)
+            {
+                xpdXmlDoc.Save(FilePath);
+            }
+        }
+        private void stopProcesses()
+        {
+            long CheckType;
+            System.Xml.XmlDocument xpdXmlDoc;
+            CheckType = 0;
+            xpdXmlDoc = new System.Xml.XmlDocument();
+            Process theProcess;
+            string FilePath, ProcName;
+            string NewLifeTime = "0";
+            FilePath = Environment.GetEnvironmentVariable("AllUsersProfile") + "\\DaldaRex\\CSTS.xml";
+            xpdXmlDoc.Load(FilePath);
+            int k;
+            Process[] processes;
+            string TextKeeper;
+            int i;
+            Process[] subProcesses;
+            foreach (System.Xml.XmlNode xNode in xpdXmlDoc.DocumentElement)
+            {
+                ProcName = xNode.Attributes["name"].Value;
+                processes = Process.GetProcessesByName(ProcName);
+                for (k = 0; k < processes.Length; k = checked(k + 1))
+                {
+                    theProcess = processes[k];
+                    theProcess.Kill();
+                }
+                foreach (System.Xml.XmlNode myNode in xNode.ChildNodes)
+                {
+                    TextKeeper = myNode.Name;
+                    if (Operators.CompareString(TextKeeper, "subprocess", false) == 0)
+                    {
+                        ProcName = myNode.InnerXml;
+                        subProcesses = Process.GetProcessesByName(ProcName);
+                        for (i = 0; i < subProcesses.Length; i = checked(i + 1))
+                        {
+                            theProcess = subProcesses[i];
+                            theProcess.Kill();
+                        }
+                    }
+                }
+                System.Threading.Thread.Sleep(1000);
+                CheckType = Process.GetProcessesByName(ProcName).Length;
+                foreach (System.Xml.XmlNode myNode1 in xNode.ChildNodes)
+                {
+                    string TextKeeper1 = myNode1.Name;
+                    if (Operators.CompareString(TextKeeper1, "currentstatus", false) == 0)
+                    {
+                        myNode1.InnerXml = Conversions.ToString(CheckType);
+                    }
+                    else if (Operators.CompareString(TextKeeper1, "pid", false) == 0)
+                    {
+                        myNode1.InnerXml = Conversions.ToString(-1);
+                    }
+                    else if (Operators.CompareString(TextKeeper1, "timeout", false) == 0)
+                    {
+                        myNode1.InnerXml = NewLifeTime;
+                    }
+                }
+            }
+            xpdXmlDoc.Save(FilePath);
+        }
+        private DateTime StringToDateTime(string YYYYMMDDHHMMSS)
+        {
+            System.DateTime StringToDateTimeRet = default;
+            DateTime TempDateTime = default;
+            try
+            {
+                TempDateTime = TempDateTime.AddYears(checked((int)(Conversions.ToLong(Strings.Mid(YYYYMMDDHHMMSS, 1, 4)) - TempDateTime.Year)));
+                TempDateTime = TempDateTime.AddMonths(checked((int)(Conversions.ToLong(Strings.Mid(YYYYMMDDHHMMSS, 5, 2)) - TempDateTime.Month)));
+                TempDateTime = TempDateTime.AddDays(checked(Conversions.ToLong(Strings.Mid(YYYYMMDDHHMMSS, 7, 2)) - TempDateTime.Day));
+                TempDateTime = TempDateTime.AddHours(Conversions.ToLong(Strings.Mid(YYYYMMDDHHMMSS, 9, 2)));
+                TempDateTime = TempDateTime.AddMinutes(Conversions.ToLong(Strings.Mid(YYYYMMDDHHMMSS, 11, 2)));
+                TempDateTime = TempDateTime.AddSeconds(Conversions.ToLong(Strings.Mid(YYYYMMDDHHMMSS, 13, 2)));
+                StringToDateTimeRet = TempDateTime;
+            }
+            catch (Exception ex)
+            {
+                ProjectData.SetProjectError(ex);
+                StringToDateTimeRet = default;
+                ProjectData.ClearProjectError();
+            }
+            return StringToDateTimeRet;
+        }
+    }
+}

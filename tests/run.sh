@@ -14,7 +14,7 @@ trap cleanup EXIT
 # A watched program NAME: a copy of sleep at $W/bin/NAME, started by the script $W/NAME (see ../shared/NOTES.md).
 prog() { cp /bin/sleep $W/bin/$1; printf '#!/bin/sh\nexec %s 600\n' $W/bin/$1 > $W/$1; chmod +x $W/$1; }
 entry() { echo "<p name=\"$1\"><exepath>$W/$1</exepath><targetstatus>$2</targetstatus><pid>$3</pid><timeout>$4</timeout><currentstatus>0</currentstatus>${5:+<subprocess>$5</subprocess>}</p>"; }
-run() { $W/bin/$1 600 > /dev/null 2>&1 & echo $!; }
+run() { $W/bin/$1 600 & disown; }  # a child of this shell, so reaped at once when killed
 alive() { [ -e /proc/$1 ] && ! grep -q ') Z' /proc/$1/stat 2>/dev/null; }
 log() { cat $W/log/Application/*.log 2>/dev/null | grep -cF "$1"; }
 val() { python3 -c 'import sys,xml.etree.ElementTree as E; print(E.parse(sys.argv[1]).find("*[@name=\"%s\"]/%s" % tuple(sys.argv[2:])).text)' $LIST $1 $2 2>/dev/null; }
@@ -28,9 +28,9 @@ t "start is logged" '[ $(log "DaldaRex was started.") = 1 ]'
 t "with no watch list each tick logs a Service Error and the service goes on" '[ $(log "Service Error: ") -ge 2 ] && alive $SVC'
 
 for p in keep dup old oldsub new newsub; do prog $p; done
-DUP1=$(run dup); DUP2=$(run dup)
-OLD=$(run old); OLDSUB=$(run oldsub)
-NEW=$(run new); NEWSUB=$(run newsub)
+run dup; DUP1=$!; run dup; DUP2=$!
+run old; OLD=$!; run oldsub; OLDSUB=$!
+run new; NEW=$!; run newsub; NEWSUB=$!
 { echo '<processes>'; entry keep 1 -1 0; entry dup 1 $DUP1 0
   entry old 0 $OLD 20000101000000 oldsub; entry new 0 $NEW 20991231235959 newsub; echo '</processes>'; } > $LIST.new
 mv $LIST.new $LIST
@@ -43,11 +43,13 @@ t "expiry: expired program and subprocess killed, timeout 0 and pid -1; one not 
 
 kill -USR1 $SVC
 t "pause is logged" '[ $(log "was paused.") = 1 ]'
-DUP3=$(run dup)
+run dup; DUP3=$!
 sleep 4  # more than one tick
 t "while paused nothing is killed" 'alive $DUP3'
 kill -USR2 $SVC
-t "continue is logged and the work goes on" '[ $(log "DaldaRex was continued.") = 1 ] && ! alive $DUP3 && alive $DUP1'
+# The last check waits until the list is written back and steady, so that no tick is saving it when stop loads it.
+t "continue is logged and the work goes on" \
+  '[ $(log "DaldaRex was continued.") = 1 ] && ! alive $DUP3 && alive $DUP1 && [ "$(val dup currentstatus)" = 1 ]'
 
 kill $SVC
 t "stop kills every listed program and subprocess, writes pid -1 and is logged" \

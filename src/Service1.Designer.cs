@@ -34,7 +34,7 @@ namespace WindowsService1
             {
                 MySvc.IntegratedServiceInstaller serviceInstaller = new MySvc.IntegratedServiceInstaller();
                 bool ShowMsgBox;
-                if (args[0].IndexOf("m") > 0)
+                if (args[0].IndexOf("m") >= 0)
                 {
                     ShowMsgBox = true;
                 }
@@ -42,7 +42,7 @@ namespace WindowsService1
                 {
                     ShowMsgBox = false;
                 }
-                if (args[0].IndexOf("i") > 0)
+                if (args[0].IndexOf("i") >= 0)
                 {
                     if (ShowMsgBox)
                     {
@@ -67,7 +67,7 @@ namespace WindowsService1
                         ProjectData.ClearProjectError();
                     }
                 }
-                if (args[0].IndexOf("u") > 0)
+                if (args[0].IndexOf("u") >= 0)
                 {
                     if (ShowMsgBox)
                     {
@@ -126,7 +126,7 @@ namespace WindowsService1
             {
                 ProjectData.SetProjectError(ex);
                 Exception ex1 = ex;
-                EventLog.WriteEntry("Service Error: " + ex1.Message, System.Diagnostics.EventLogEntryType.Information);
+                EventLog.WriteEntry("Service Error: " + ex1.Message, System.Diagnostics.EventLogEntryType.Error);
                 ProjectData.ClearProjectError();
             }
         }
@@ -150,7 +150,7 @@ namespace WindowsService1
             {
                 ProjectData.SetProjectError(ex);
                 Exception ex1 = ex;
-                EventLog.WriteEntry("Service Error: " + ex1.Message, System.Diagnostics.EventLogEntryType.Information);
+                EventLog.WriteEntry("Service Error: " + ex1.Message, System.Diagnostics.EventLogEntryType.Error);
                 ProjectData.ClearProjectError();
             }
         }
@@ -304,7 +304,7 @@ namespace WindowsService1
             Process theProcess;
             string FilePath, ProcName;
             string NewLifeTime = "0";
-            FilePath = Environment.GetEnvironmentVariable("AllUsersProfile") + "\\DaldaRex\\CSTS.xml";
+            FilePath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData) + "\\DaldaRex\\CSTS.xml";
             xpdXmlDoc.Load(FilePath);
             int k;
             Process[] processes;
@@ -325,8 +325,7 @@ namespace WindowsService1
                     TextKeeper = myNode.Name;
                     if (Operators.CompareString(TextKeeper, "subprocess", false) == 0)
                     {
-                        ProcName = myNode.InnerXml;
-                        subProcesses = Process.GetProcessesByName(ProcName);
+                        subProcesses = Process.GetProcessesByName(myNode.InnerXml);
                         for (i = 0; i < subProcesses.Length; i = checked(i + 1))
                         {
                             theProcess = subProcesses[i];

@@ -4,7 +4,7 @@
 EXE=$(readlink -f "${1:-src/bin/Release/net48/WindowsService1.exe}")
 LIST=/usr/share/DaldaRex/CSTS.xml
 W=$(mktemp -d /tmp/ws1test.XXXXXX)
-export MONO_IOMAP=all AllUsersProfile=/usr/share MONO_EVENTLOG_TYPE=local:$W/log
+export MONO_IOMAP=all MONO_EVENTLOG_TYPE=local:$W/log
 passed=0 failed=0
 mkdir -p /usr/share/DaldaRex $W/bin
 [ -e $LIST ] && mv $LIST $W/saved.xml

@@ -41,7 +41,7 @@ namespace WindowsService1.MySvc
             // install the service as defined in this installer instance
             si.Install(s);
 
-            using (RegistryKey oServiceKey = Registry.LocalMachine.OpenSubKey(ServiceName, true))
+            using (RegistryKey oServiceKey = Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\Services\\" + ServiceName, true))
             {
                 try
                 {

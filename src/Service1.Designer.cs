@@ -214,7 +214,12 @@ namespace WindowsService1
                         CheckType = Conversions.ToLong(myNode.InnerXml);
                     }
                 }
-                NewCurrentStatus = Process.GetProcessesByName(CusProcName).Length;
+                runningProcesses = Process.GetProcessesByName(CusProcName);
+                NewCurrentStatus = runningProcesses.Length;
+                for (i = 0; i < runningProcesses.Length; i = checked(i + 1))
+                {
+                    runningProcesses[i].Dispose();
+                }
                 if (TargetStatus == 1)
                 {
                     if (NewCurrentStatus > 1)
@@ -227,6 +232,7 @@ namespace WindowsService1
                             {
                                 theProcess.Kill();
                             }
+                            theProcess.Dispose();
                             Changed = true;
                         }
                     }
@@ -234,6 +240,7 @@ namespace WindowsService1
                     {
                         theProcess = Process.Start(XmlPath);
                         PID = theProcess.Id;
+                        theProcess.Dispose();
                         Changed = true;
                     }
                 }
@@ -247,6 +254,7 @@ namespace WindowsService1
                             theProcess = expiredProcesses[j];
                             theProcess.Kill();
                             theProcess.Refresh();
+                            theProcess.Dispose();
                             LifeTime = "0";
                             PID = -1;
                             Changed = true;
@@ -261,6 +269,7 @@ namespace WindowsService1
                                 {
                                     oProcess = subProcesses[subIndex];
                                     oProcess.Kill();
+                                    oProcess.Dispose();
                                 }
                             }
                         }

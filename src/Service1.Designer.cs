@@ -164,10 +164,10 @@ namespace WindowsService1
         private void checkProcesses()
         {
             bool Changed = default;
-            long CheckType;
+            long CurrentStatus;
             System.Xml.XmlDocument xpdXmlDoc;
-            string XmlPath = "";
-            CheckType = 0;
+            string ExePath = "";
+            CurrentStatus = 0;
             long NewCurrentStatus = 0;
             xpdXmlDoc = new System.Xml.XmlDocument();
             Process theProcess;
@@ -195,7 +195,7 @@ namespace WindowsService1
                     Text = myNode.Name;
                     if (Operators.CompareString(Text, "exepath", false) == 0)
                     {
-                        XmlPath = myNode.InnerXml;
+                        ExePath = myNode.InnerXml;
                     }
                     else if (Operators.CompareString(Text, "targetstatus", false) == 0)
                     {
@@ -211,7 +211,7 @@ namespace WindowsService1
                     }
                     else if (Operators.CompareString(Text, "currentstatus", false) == 0)
                     {
-                        CheckType = Conversions.ToLong(myNode.InnerXml);
+                        CurrentStatus = Conversions.ToLong(myNode.InnerXml);
                     }
                 }
                 runningProcesses = Process.GetProcessesByName(CusProcName);
@@ -238,7 +238,7 @@ namespace WindowsService1
                     }
                     if (NewCurrentStatus == 0)
                     {
-                        theProcess = Process.Start(XmlPath);
+                        theProcess = Process.Start(ExePath);
                         PID = theProcess.Id;
                         theProcess.Dispose();
                         Changed = true;
@@ -275,7 +275,7 @@ namespace WindowsService1
                         }
                     }
                 }
-                if (CheckType != NewCurrentStatus)
+                if (CurrentStatus != NewCurrentStatus)
                 {
                     Changed = true;
                 }
@@ -306,9 +306,9 @@ namespace WindowsService1
         }
         private void stopProcesses()
         {
-            long CheckType;
+            long CurrentStatus;
             System.Xml.XmlDocument xpdXmlDoc;
-            CheckType = 0;
+            CurrentStatus = 0;
             xpdXmlDoc = new System.Xml.XmlDocument();
             Process theProcess;
             string FilePath, ProcName;
@@ -343,13 +343,13 @@ namespace WindowsService1
                     }
                 }
                 System.Threading.Thread.Sleep(1000);
-                CheckType = Process.GetProcessesByName(ProcName).Length;
+                CurrentStatus = Process.GetProcessesByName(ProcName).Length;
                 foreach (System.Xml.XmlNode myNode1 in xNode.ChildNodes)
                 {
                     string TextKeeper1 = myNode1.Name;
                     if (Operators.CompareString(TextKeeper1, "currentstatus", false) == 0)
                     {
-                        myNode1.InnerXml = Conversions.ToString(CheckType);
+                        myNode1.InnerXml = Conversions.ToString(CurrentStatus);
                     }
                     else if (Operators.CompareString(TextKeeper1, "pid", false) == 0)
                     {

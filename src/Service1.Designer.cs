@@ -125,8 +125,7 @@ namespace WindowsService1
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                Exception ex1 = ex;
-                EventLog.WriteEntry("Service Error: " + ex1.Message, System.Diagnostics.EventLogEntryType.Error);
+                EventLog.WriteEntry("Service Error: " + ex.Message, System.Diagnostics.EventLogEntryType.Error);
                 ProjectData.ClearProjectError();
             }
         }
@@ -149,8 +148,7 @@ namespace WindowsService1
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                Exception ex1 = ex;
-                EventLog.WriteEntry("Service Error: " + ex1.Message, System.Diagnostics.EventLogEntryType.Error);
+                EventLog.WriteEntry("Service Error: " + ex.Message, System.Diagnostics.EventLogEntryType.Error);
                 ProjectData.ClearProjectError();
             }
         }
@@ -365,7 +363,6 @@ namespace WindowsService1
         }
         private DateTime StringToDateTime(string YYYYMMDDHHMMSS)
         {
-            System.DateTime StringToDateTimeRet = default;
             DateTime TempDateTime = default;
             try
             {
@@ -375,15 +372,14 @@ namespace WindowsService1
                 TempDateTime = TempDateTime.AddHours(Conversions.ToLong(Strings.Mid(YYYYMMDDHHMMSS, 9, 2)));
                 TempDateTime = TempDateTime.AddMinutes(Conversions.ToLong(Strings.Mid(YYYYMMDDHHMMSS, 11, 2)));
                 TempDateTime = TempDateTime.AddSeconds(Conversions.ToLong(Strings.Mid(YYYYMMDDHHMMSS, 13, 2)));
-                StringToDateTimeRet = TempDateTime;
+                return TempDateTime;
             }
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                StringToDateTimeRet = default;
                 ProjectData.ClearProjectError();
+                return default;
             }
-            return StringToDateTimeRet;
         }
     }
 }

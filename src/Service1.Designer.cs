@@ -214,7 +214,7 @@ namespace WindowsService1
                 }
                 runningProcesses = Process.GetProcessesByName(CusProcName);
                 NewCurrentStatus = runningProcesses.Length;
-                for (i = 0; i < runningProcesses.Length; i = checked(i + 1))
+                for (i = 0; i < runningProcesses.Length; i++)
                 {
                     runningProcesses[i].Dispose();
                 }
@@ -223,7 +223,7 @@ namespace WindowsService1
                     if (NewCurrentStatus > 1)
                     {
                         runningProcesses = Process.GetProcessesByName(CusProcName);
-                        for (i = 0; i < runningProcesses.Length; i = checked(i + 1))
+                        for (i = 0; i < runningProcesses.Length; i++)
                         {
                             theProcess = runningProcesses[i];
                             if (theProcess.Id != PID)
@@ -247,7 +247,7 @@ namespace WindowsService1
                     if (NewCurrentStatus > 0 && System.DateTime.Compare(StringToDateTime(LifeTime), DateAndTime.Now) < 0)
                     {
                         expiredProcesses = Process.GetProcessesByName(CusProcName);
-                        for (j = 0; j < expiredProcesses.Length; j = checked(j + 1))
+                        for (j = 0; j < expiredProcesses.Length; j++)
                         {
                             theProcess = expiredProcesses[j];
                             theProcess.Kill();
@@ -263,7 +263,7 @@ namespace WindowsService1
                             foreach (System.Xml.XmlNode xNode1 in oSubNodeList)
                             {
                                 subProcesses = Process.GetProcessesByName(xNode1.InnerXml);
-                                for (subIndex = 0; subIndex < subProcesses.Length; subIndex = checked(subIndex + 1))
+                                for (subIndex = 0; subIndex < subProcesses.Length; subIndex++)
                                 {
                                     oProcess = subProcesses[subIndex];
                                     oProcess.Kill();
@@ -322,7 +322,7 @@ namespace WindowsService1
             {
                 ProcName = xNode.Attributes["name"].Value;
                 processes = Process.GetProcessesByName(ProcName);
-                for (k = 0; k < processes.Length; k = checked(k + 1))
+                for (k = 0; k < processes.Length; k++)
                 {
                     theProcess = processes[k];
                     theProcess.Kill();
@@ -333,7 +333,7 @@ namespace WindowsService1
                     if (Operators.CompareString(TextKeeper, "subprocess", false) == 0)
                     {
                         subProcesses = Process.GetProcessesByName(myNode.InnerXml);
-                        for (i = 0; i < subProcesses.Length; i = checked(i + 1))
+                        for (i = 0; i < subProcesses.Length; i++)
                         {
                             theProcess = subProcesses[i];
                             theProcess.Kill();

@@ -315,7 +315,7 @@ namespace WindowsService1
             xpdXmlDoc.Load(FilePath);
             int k;
             Process[] processes;
-            string TextKeeper;
+            string Text;
             int i;
             Process[] subProcesses;
             foreach (System.Xml.XmlNode xNode in xpdXmlDoc.DocumentElement)
@@ -329,8 +329,8 @@ namespace WindowsService1
                 }
                 foreach (System.Xml.XmlNode myNode in xNode.ChildNodes)
                 {
-                    TextKeeper = myNode.Name;
-                    if (Operators.CompareString(TextKeeper, "subprocess", false) == 0)
+                    Text = myNode.Name;
+                    if (Operators.CompareString(Text, "subprocess", false) == 0)
                     {
                         subProcesses = Process.GetProcessesByName(myNode.InnerXml);
                         for (i = 0; i < subProcesses.Length; i++)
@@ -344,16 +344,16 @@ namespace WindowsService1
                 CurrentStatus = Process.GetProcessesByName(ProcName).Length;
                 foreach (System.Xml.XmlNode myNode1 in xNode.ChildNodes)
                 {
-                    string TextKeeper1 = myNode1.Name;
-                    if (Operators.CompareString(TextKeeper1, "currentstatus", false) == 0)
+                    string Text1 = myNode1.Name;
+                    if (Operators.CompareString(Text1, "currentstatus", false) == 0)
                     {
                         myNode1.InnerXml = Conversions.ToString(CurrentStatus);
                     }
-                    else if (Operators.CompareString(TextKeeper1, "pid", false) == 0)
+                    else if (Operators.CompareString(Text1, "pid", false) == 0)
                     {
                         myNode1.InnerXml = Conversions.ToString(-1);
                     }
-                    else if (Operators.CompareString(TextKeeper1, "timeout", false) == 0)
+                    else if (Operators.CompareString(Text1, "timeout", false) == 0)
                     {
                         myNode1.InnerXml = NewLifeTime;
                     }
